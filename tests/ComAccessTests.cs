@@ -67,8 +67,11 @@ namespace torneTec.HostCoreServer.DownloadManagement.Tests
 				Assert.Equal(DownloadResult.Aborted, manager.Download(app, DownloadTarget.Simulator, false, steerer));
 				steerer.Unload = true;
 				Assert.Equal(DownloadResult.Success, manager.Download(app, DownloadTarget.Simulator, false, steerer));
+				steerer.Reload = true;
+				Assert.Equal(DownloadResult.Success, manager.Download(app, DownloadTarget.Simulator, false, steerer));
 			}
-			Assert.Equal(new[] { "HardwareIncompatible HardwareChangedCompatibility", "ReloadApplication other", "HardwareIncompatible HardwareChangedCompatibility", "UnloadConflictingApplications other", "HardwareIncompatible HardwareChangedCompatibility", "UnloadConflictingApplications other" }, steerer.Questions);
+			Assert.Equal(new[] { "HardwareIncompatible HardwareChangedCompatibility", "ReloadApplication other", "HardwareIncompatible HardwareChangedCompatibility", "UnloadConflictingApplications other",
+				"HardwareIncompatible HardwareChangedCompatibility", "UnloadConflictingApplications other", "HardwareIncompatible HardwareChangedCompatibility", "ReloadApplication app" }, steerer.Questions);
 		}
 
 		[Fact]
