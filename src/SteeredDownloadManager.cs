@@ -448,8 +448,8 @@ namespace torneTec.HostCoreServer.DownloadManagement
         private DownloadResult PerformDownload(string applicationFile, DownloadTarget target, bool autoStart, torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer steerer, torneTec.HostCoreServer.DeviceListProvider.ITopologyComparer comparer, out IApplication application)
         {
             application = null;
-            // Each early exit below either ends the session before returning, or returns without
-            // reaching the download step. The success path returns without ending it here.
+            // Each early exit below ends the session before returning. The success path returns
+            // without ending it here.
             PluginActionResult result = downloadPlugin.StartDownloadSession(applicationFile);
             if (PluginActionResult.Success != result)
             {
@@ -547,6 +547,9 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
             catch (Exception)
             {
+                msgWrapper.Submit(new DownloadFailedMsg());
+
+                downloadPlugin.EndDownloadSession();
                 return DownloadResult.Error;
             }
 

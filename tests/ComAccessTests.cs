@@ -1,5 +1,6 @@
 namespace torneTec.HostCoreServer.DownloadManagement.Tests
 {
+	using System;
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
@@ -44,6 +45,10 @@ namespace torneTec.HostCoreServer.DownloadManagement.Tests
 		}
 	}
 
+	internal sealed class ComOnlyLink : torneTec.HostCoreServer.DeviceListProvider.ComAccess.IDeviceLinkInfo
+	{
+	}
+
 	public class ComAccessTests
 	{
 		[Fact]
@@ -81,6 +86,10 @@ namespace torneTec.HostCoreServer.DownloadManagement.Tests
 			string file = Make.Application("app", "CPU");
 			List<int> progress = new List<int>();
 			List<ApplicationAction> actions = new List<ApplicationAction>();
+			// A link that is no device fails the constructor, and its finalizer must not crash.
+			Assert.Throws<InvalidCastException>(() => new Com.SteeredDownloadManager(new ComOnlyLink()));
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			using (new Output())
 			{
 				Com.SteeredDownloadManager manager = new Com.SteeredDownloadManager(device, true);

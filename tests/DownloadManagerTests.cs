@@ -87,11 +87,15 @@ namespace torneTec.HostCoreServer.DownloadManagement.Tests
 		{
 			string file = Make.Application("app", "CPU");
 			RecordingSteerer steerer = new RecordingSteerer();
-			using (new Output())
+			using (Output output = new Output())
 			using (IDownloadManager manager = factory.GetDownloadManager(Make.Device("CPU")))
 			{
 				Assert.Equal(DownloadResult.Success, Download(manager, file, steerer));
 				IApplication loaded = ((IApplicationHandling)manager).GetLoadedApplication(file);
+
+				// A steerer that fails to answer fails the download with a message.
+				Assert.Equal(DownloadResult.Error, Download(manager, file, steerer));
+				Assert.Equal("  DownloadFailedMsg", output.Lines.Last());
 
 				steerer.Answers["ApplicationAlreadyLoaded"] = false;
 				Assert.Equal(DownloadResult.Aborted, Download(manager, file, steerer));

@@ -94,14 +94,13 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 			}
 
 			/// <summary>
-			/// Forwards the ICollection itself as a single params element, not spread out. The
-			/// parent therefore receives args with one entry that holds the whole collection.
+			/// Spreads the collection into the params array, as the overload without a parent does.
 			/// </summary>
 			public object QueryValue(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, ICollection args)
 			{
 				if (null == parentSteerer)
 					throw new ArgumentNullException("parentSteerer");
-				return parentSteerer.Query(name, args);
+				return parentSteerer.Query(name, new ArrayList(args).ToArray());
 			}
 
 			public void Trace(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, params object[] args)
@@ -286,11 +285,11 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 
 		/// <summary>
 		/// Only the first call disposes the backend; later calls, including the finalizer after
-		/// Dispose, do nothing.
+		/// Dispose, do nothing, and so does the finalizer of an instance whose constructor threw.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
-			if(!disposed)
+			if(!disposed && null != downloadBackend)
 			{
 				downloadBackend.Dispose();
 			}
@@ -338,12 +337,12 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 		private void DownloadProgressedEventListener(object sender, torneTec.HostCoreServer.DownloadManagement.DownloadProgressEventArgs args)
 		{
 			// If no COM subscriber is attached, the backend event is dropped without building
-			// argument objects. Because the field is read twice, a concurrent remove between the
-			// check and the call can still leave it null.
-			if (null != this.downloadProgressedEventListener ) 
+			// argument objects. The field is read once, so a concurrent remove cannot leave it null.
+			DownloadProgressedEventListener listener = this.downloadProgressedEventListener;
+			if (null != listener ) 
 			{ 
 				torneTec.HostCoreServer.DownloadManagement.ComAccess.IDownloadProgressEventArgs idownloadProgressEventArgs =	new torneTec.HostCoreServer.DownloadManagement.ComAccess.DownloadProgressEventArgs(args.Status, args.Progress);
-				downloadProgressedEventListener(idownloadProgressEventArgs);
+				listener(idownloadProgressEventArgs);
 			}
 		}
 
@@ -382,11 +381,12 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 		/// </summary>
 		private void ApplicationStateChangedEventListener(object sender, torneTec.HostCoreServer.DownloadManagement.ApplicationEventArgs args)
 		{
-			if (null != this.applicationStateChangedEventListener ) 
+			ApplicationStateChangedEventListener listener = this.applicationStateChangedEventListener;
+			if (null != listener ) 
 			{ 
 				torneTec.HostCoreServer.DownloadManagement.ComAccess.IApplicationStateChangedEventArgs idownloadProgressEventArgs =
 						new torneTec.HostCoreServer.DownloadManagement.ComAccess.ApplicationStateEventArgs(args.Application, args.Action);
-				applicationStateChangedEventListener(idownloadProgressEventArgs);
+				listener(idownloadProgressEventArgs);
 			}
 		}
 		#endregion
