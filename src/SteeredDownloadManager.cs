@@ -61,7 +61,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
         /// DeviceAccessibleEventListener attaches them to the plug-in once it loads and then clears
         /// the list, so each handler is attached once.
         /// </summary>
-        private System.Collections.Generic.List<System.EventHandler<ApplicationEventArgs>> waitingApplStateListener = new System.Collections.Generic.List<System.EventHandler<ApplicationEventArgs>>();
+        private List<EventHandler<ApplicationEventArgs>> waitingApplStateListener = new List<EventHandler<ApplicationEventArgs>>();
 
         /// <summary>
         /// Selects the plug-in through DownloadPluginAttribute. It stays null if the generation
@@ -82,12 +82,9 @@ namespace torneTec.HostCoreServer.DownloadManagement
 
         private bool disposed;
 
-        /// <summary>
-        /// Uses the same numbers and name as MODULE_MAIN_NR, MODULE_SUB_NR and MODULE_NAME.
-        /// </summary>
-        private torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper msgWrapper = new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper(211, 48, "DownloadManager");
+        private MessageWrapper msgWrapper = new MessageWrapper(MODULE_MAIN_NR, MODULE_SUB_NR, MODULE_NAME);
 
-        public SteeredDownloadManager(torneTec.HostCoreServer.DeviceListProvider.IDeviceLinkInfo deviceLink)
+        public SteeredDownloadManager(IDeviceLinkInfo deviceLink)
             : this(deviceLink, false)
         {
         }
@@ -97,7 +94,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
         /// initializing later, when the device becomes accessible. Without it, initialization
         /// happens once, through the shared device list provider.
         /// </summary>
-        public SteeredDownloadManager(torneTec.HostCoreServer.DeviceListProvider.IDeviceLinkInfo deviceLink, bool recoverable)
+        public SteeredDownloadManager(IDeviceLinkInfo deviceLink, bool recoverable)
         {
             this.deviceLink = deviceLink;
             canReconnect = recoverable;
@@ -133,8 +130,8 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // then runs with a null generation.
                 try
                 {
-                    IDeviceListProvider singleton = torneTec.HostCoreServer.DeviceListProvider.DeviceListProviderFactory.GetSingleton();
-                    object obj = singleton.QueryHwInfoParameter(deviceLink, torneTec.HostCoreServer.DeviceListProvider.HwInfoParameter.Generation);
+                    IDeviceListProvider singleton = DeviceListProviderFactory.GetSingleton();
+                    object obj = singleton.QueryHwInfoParameter(deviceLink, HwInfoParameter.Generation);
                     if (null != obj)
                     {
                         hardwareGeneration = obj.ToString();
@@ -153,12 +150,12 @@ namespace torneTec.HostCoreServer.DownloadManagement
             {
                 // The provider is created by type name. It is constructed with the device link as
                 // its only argument.
-                deviceProvider = torneTec.Common.AssemblyLoader.AssemblyLoad.CreateObject<IDeviceProvider>("torneTec.HostCoreServer.DeviceListProvider.DeviceProvider", new object[]
-				{ (IDeviceLinkInfo)deviceLink });
+                deviceProvider = AssemblyLoad.CreateObject<IDeviceProvider>("torneTec.HostCoreServer.DeviceListProvider.DeviceProvider", new object[]
+				{ deviceLink });
                 // Subscribes before querying, so the listener can complete initialization if the
                 // device is not yet reachable.
                 deviceProvider.OnDeviceAccessible += new NewDeviceDetectedEventHandler(DeviceAccessibleEventListener);
-                object obj = deviceProvider.QueryParameter(torneTec.HostCoreServer.DeviceListProvider.HwInfoParameter.Generation);
+                object obj = deviceProvider.QueryParameter(HwInfoParameter.Generation);
                 if (null != obj)
                 {
                     hardwareGeneration = obj.ToString();
@@ -183,13 +180,13 @@ namespace torneTec.HostCoreServer.DownloadManagement
             // matching constructor.
             if (null == deviceProvider)
             {
-                downloadPlugin = torneTec.Common.AssemblyLoader.AssemblyLoad.CreateObjectHavingAttribute<IDownloadPlugin>(new DownloadPluginAttribute(hardwareGeneration), new object[]
-				{(IDeviceLinkInfo)deviceLink,dlmgrLock });
+                downloadPlugin = AssemblyLoad.CreateObjectHavingAttribute<IDownloadPlugin>(new DownloadPluginAttribute(hardwareGeneration), new object[]
+				{ deviceLink, dlmgrLock });
             }
             else
             {
-                downloadPlugin = torneTec.Common.AssemblyLoader.AssemblyLoad.CreateObjectHavingAttribute<IDownloadPlugin>(new DownloadPluginAttribute(hardwareGeneration), new object[]
-				{ (IDeviceLinkInfo)deviceLink, this.deviceProvider, dlmgrLock });
+                downloadPlugin = AssemblyLoad.CreateObjectHavingAttribute<IDownloadPlugin>(new DownloadPluginAttribute(hardwareGeneration), new object[]
+				{ deviceLink, this.deviceProvider, dlmgrLock });
             }
             if (null == this.downloadPlugin)
             {
@@ -202,11 +199,11 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 return false;
             }
             // Progress is forwarded only from a plug-in that loaded successfully.
-            this.downloadPlugin.DownloadProgressed += new System.EventHandler<DownloadProgressEventArgs>(this.DownloadProgressEventListener);
+            this.downloadPlugin.DownloadProgressed += new EventHandler<DownloadProgressEventArgs>(this.DownloadProgressEventListener);
             return true;
         }
 
-        private void DeviceAccessibleEventListener(object sender, System.EventArgs args)
+        private void DeviceAccessibleEventListener(object sender, EventArgs args)
         {
             lock (dlmgrLock)
             {
@@ -214,7 +211,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // never loaded twice.
                 if (!initialized)
                 {
-                    object obj = deviceProvider.QueryParameter(torneTec.HostCoreServer.DeviceListProvider.HwInfoParameter.Generation);
+                    object obj = deviceProvider.QueryParameter(HwInfoParameter.Generation);
                     if (null != obj)
                     {
                         hardwareGeneration = obj.ToString();
@@ -236,7 +233,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
         }
 
-        public DownloadResult Download(string applicationFile, DownloadTarget target, bool autoStart, torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer steerer, torneTec.HostCoreServer.DeviceListProvider.ITopologyComparer comparer)
+        public DownloadResult Download(string applicationFile, DownloadTarget target, bool autoStart, ISteerer steerer, ITopologyComparer comparer)
         {
             lock (dlmgrLock)
             {
@@ -246,7 +243,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
         }
 
-        public DownloadResult Download(string applicationFile, DownloadTarget target, bool autoStart, torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer steerer, torneTec.HostCoreServer.DeviceListProvider.ITopologyComparer comparer, out IApplication application)
+        public DownloadResult Download(string applicationFile, DownloadTarget target, bool autoStart, ISteerer steerer, ITopologyComparer comparer, out IApplication application)
         {
             lock (dlmgrLock)
             {
@@ -254,11 +251,11 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // when the device is not connected.
                 if (string.IsNullOrEmpty(applicationFile))
                 {
-                    throw new System.ArgumentException(string.Format("Parameter 'applicationFile' must not be null or empty."));
+                    throw new ArgumentException("Parameter 'applicationFile' must not be null or empty.");
                 }
                 if (null == steerer)
                 {
-                    throw new System.ArgumentNullException("steerer");
+                    throw new ArgumentNullException("steerer");
                 }
                 // The out parameter is assigned before any early return.
                 application = null;
@@ -269,14 +266,14 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 }
                 // The context wraps the whole download, so nested status messages belong to this
                 // download.
-                using ((System.IDisposable)msgWrapper.CreateContext(new DownloadStartedMsg2(applicationFile, this.downloadPlugin.GetDeviceName())))
+                using (msgWrapper.CreateContext(new DownloadStartedMsg2(applicationFile, this.downloadPlugin.GetDeviceName())))
                 {
                     return PerformDownload(applicationFile, target, autoStart, steerer, comparer, out application);
                 }
             }
         }
 
-        public event System.EventHandler<DownloadProgressEventArgs> DownloadProgressed;
+        public event EventHandler<DownloadProgressEventArgs> DownloadProgressed;
 
         #region Application manipulating functions
 
@@ -284,7 +281,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
         /// Add and remove go to the plug-in when one exists and to the waiting list otherwise. A
         /// handler removed after the plug-in loads is therefore removed from the plug-in.
         /// </summary>
-        public event System.EventHandler<ApplicationEventArgs> ApplicationStateChanged
+        public event EventHandler<ApplicationEventArgs> ApplicationStateChanged
         {
             add
             {
@@ -316,7 +313,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
         }
 
-        public System.Collections.Generic.ICollection<IApplication> GetApplications()
+        public ICollection<IApplication> GetApplications()
         {
             lock (dlmgrLock)
             {
@@ -324,7 +321,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
         }
 
-        public System.Collections.Generic.ICollection<IApplication> GetLoadedApplications()
+        public ICollection<IApplication> GetLoadedApplications()
         {
             lock (dlmgrLock)
             {
@@ -339,7 +336,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
             }
         }
 
-        public torneTec.HostCoreServer.DownloadManagement.IApplication GetLoadedApplication(string application)
+        public IApplication GetLoadedApplication(string application)
         {
             lock (dlmgrLock)
             {
@@ -400,7 +397,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
         {
             Dispose(true);
             // The finalizer would add nothing after an explicit dispose.
-            System.GC.SuppressFinalize(this);
+            GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -415,13 +412,13 @@ namespace torneTec.HostCoreServer.DownloadManagement
                         {
                             // A new delegate with the same target and method compares equal, so
                             // this removes the handler that LoadPlugin added.
-                            downloadPlugin.DownloadProgressed -= new System.EventHandler<DownloadProgressEventArgs>(this.DownloadProgressEventListener);
-                            ((System.IDisposable)downloadPlugin).Dispose();
+                            downloadPlugin.DownloadProgressed -= new EventHandler<DownloadProgressEventArgs>(this.DownloadProgressEventListener);
+                            downloadPlugin.Dispose();
                         }
                         if (null != deviceProvider)
                         {
-                            deviceProvider.OnDeviceAccessible -= new torneTec.HostCoreServer.DeviceListProvider.NewDeviceDetectedEventHandler(DeviceAccessibleEventListener);
-                            ((System.IDisposable)deviceProvider).Dispose();
+                            deviceProvider.OnDeviceAccessible -= new NewDeviceDetectedEventHandler(DeviceAccessibleEventListener);
+                            deviceProvider.Dispose();
                         }
 
                         this.msgWrapper.Dispose();
@@ -445,7 +442,7 @@ namespace torneTec.HostCoreServer.DownloadManagement
         /// <param name="steerer">Steerer to ask client about decisions.</param>
         /// <param name="comparer">Compares hardware topologies.</param>
         /// <param name="application">Out param returning downloaded application.</param>
-        private DownloadResult PerformDownload(string applicationFile, DownloadTarget target, bool autoStart, torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer steerer, torneTec.HostCoreServer.DeviceListProvider.ITopologyComparer comparer, out IApplication application)
+        private DownloadResult PerformDownload(string applicationFile, DownloadTarget target, bool autoStart, ISteerer steerer, ITopologyComparer comparer, out IApplication application)
         {
             application = null;
             // Each early exit below ends the session before returning. The success path returns
@@ -613,13 +610,13 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // Each subscriber is invoked separately, so one that throws does not stop the
                 // others. Reflection wraps a handler's exception in TargetInvocationException, and
                 // the catch below covers it.
-                foreach (System.Delegate o in this.DownloadProgressed.GetInvocationList())
+                foreach (Delegate o in this.DownloadProgressed.GetInvocationList())
                 {
                     try
                     {
                         o.Method.Invoke(o.Target, new object[] { sender, e });
                     }
-                    catch (System.Exception)
+                    catch (Exception)
                     {
                         // Catching System.Exception only as this is an event. It must not throw exceptions.
                     }
