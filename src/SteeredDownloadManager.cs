@@ -130,11 +130,10 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // then runs with a null generation.
                 try
                 {
-                    IDeviceListProvider singleton = DeviceListProviderFactory.GetSingleton();
-                    object obj = singleton.QueryHwInfoParameter(deviceLink, HwInfoParameter.Generation);
-                    if (null != obj)
+                    object generation = DeviceListProviderFactory.GetSingleton().QueryHwInfoParameter(deviceLink, HwInfoParameter.Generation);
+                    if (null != generation)
                     {
-                        hardwareGeneration = obj.ToString();
+                        hardwareGeneration = generation.ToString();
                     }
                 }
                 catch (Exception)
@@ -155,10 +154,10 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // Subscribes before querying, so the listener can complete initialization if the
                 // device is not yet reachable.
                 deviceProvider.OnDeviceAccessible += new NewDeviceDetectedEventHandler(DeviceAccessibleEventListener);
-                object obj = deviceProvider.QueryParameter(HwInfoParameter.Generation);
-                if (null != obj)
+                object generation = deviceProvider.QueryParameter(HwInfoParameter.Generation);
+                if (null != generation)
                 {
-                    hardwareGeneration = obj.ToString();
+                    hardwareGeneration = generation.ToString();
                 }
                 // The initialized check matters because the event subscribed above may already
                 // have loaded the plug-in.
@@ -211,10 +210,10 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // never loaded twice.
                 if (!initialized)
                 {
-                    object obj = deviceProvider.QueryParameter(HwInfoParameter.Generation);
-                    if (null != obj)
+                    object generation = deviceProvider.QueryParameter(HwInfoParameter.Generation);
+                    if (null != generation)
                     {
-                        hardwareGeneration = obj.ToString();
+                        hardwareGeneration = generation.ToString();
                     }
 
                     initialized = LoadPlugin();
@@ -237,9 +236,9 @@ namespace torneTec.HostCoreServer.DownloadManagement
         {
             lock (dlmgrLock)
             {
-                IApplication iapplication;
+                IApplication application;
                 // The application out value is discarded.
-                return Download(applicationFile, target, autoStart, steerer, comparer, out iapplication);
+                return Download(applicationFile, target, autoStart, steerer, comparer, out application);
             }
         }
 
@@ -610,11 +609,11 @@ namespace torneTec.HostCoreServer.DownloadManagement
                 // Each subscriber is invoked separately, so one that throws does not stop the
                 // others. Reflection wraps a handler's exception in TargetInvocationException, and
                 // the catch below covers it.
-                foreach (Delegate o in this.DownloadProgressed.GetInvocationList())
+                foreach (Delegate handler in this.DownloadProgressed.GetInvocationList())
                 {
                     try
                     {
-                        o.Method.Invoke(o.Target, new object[] { sender, e });
+                        handler.Method.Invoke(handler.Target, new object[] { sender, e });
                     }
                     catch (Exception)
                     {
