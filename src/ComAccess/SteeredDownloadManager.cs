@@ -2,7 +2,9 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 {
 	using System;
 	using System.Collections;
+	using System.Threading;
 
+	using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 	using torneTec.HostCoreServer.DeviceListProvider;
 	using torneTec.Common.MessageHandler;
 	using torneTec.Common.MessageHandler.ComAdapter;
@@ -38,7 +40,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 		/// IDownloadSteerer. Trace, Info, Error and Warning discard their input, so only Query and
 		/// QueryValue have any effect.
 		/// </summary>
-		internal class SteererAdapter : torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer
+		internal class SteererAdapter : ISteerer
 		{
 			#region member fields
 			private readonly IDownloadSteerer downloadSteerer;
@@ -53,7 +55,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 			}
 			#endregion
 
-			#region Member Implementation: torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer
+			#region Member Implementation: ISteerer
 			/// <summary>
 			/// The layout of args depends on the query name. A missing argument throws
 			/// IndexOutOfRangeException and a wrong type throws InvalidCastException, and neither
@@ -96,14 +98,14 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 			/// <summary>
 			/// Spreads the collection into the params array, as the overload without a parent does.
 			/// </summary>
-			public object QueryValue(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, ICollection args)
+			public object QueryValue(ISteerer parentSteerer, string name, ICollection args)
 			{
 				if (null == parentSteerer)
 					throw new ArgumentNullException("parentSteerer");
 				return parentSteerer.Query(name, new ArrayList(args).ToArray());
 			}
 
-			public void Trace(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, params object[] args)
+			public void Trace(ISteerer parentSteerer, string name, params object[] args)
 			{
 				return;
 			}
@@ -113,7 +115,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 				return;
 			}
 
-			public void Info(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, params object[] args)
+			public void Info(ISteerer parentSteerer, string name, params object[] args)
 			{
 				return;
 			}
@@ -123,7 +125,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 				return;
 			}
 
-			public void Error(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, params object[] args)
+			public void Error(ISteerer parentSteerer, string name, params object[] args)
 			{
 				return;
 			}
@@ -133,7 +135,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 				return;
 			}
 
-			public void Warning(torneTec.Common.Foundation.BasicDataStructureInterfaces.ISteerer parentSteerer, string name, params object[] args)
+			public void Warning(ISteerer parentSteerer, string name, params object[] args)
 			{
 				return;
 			}
@@ -171,14 +173,14 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 				ArrayList msgList = new ArrayList();
 				using ( MessageWrapper msgWrapper = new MessageWrapper( MODULE_MAIN_NR, MODULE_SUB_NR, MODULE_NAME ))
 				{
-					using ( IContext context = msgWrapper.CreateContext(new torneTec.HostCoreServer.DownloadManagement.Messages.CompatibilityWarningMsg() ) )
+					using ( IContext context = msgWrapper.CreateContext(new Msgs.CompatibilityWarningMsg() ) )
 					{
 						// This must run inside the using block. Messages submitted while the
 						// context is open become its children, and reading Children after the
 						// context is disposed would miss them.
 						msgComparisonVisitor.SubmitMessages();
 						
-						foreach ( torneTec.Common.MessageHandler.IMessage item in context.ContextMessage.Children)
+						foreach ( IMessage item in context.ContextMessage.Children)
 						{
 							msgList.Add(new ComMessage(item));
 						}
@@ -198,20 +200,20 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 		/// deviceLink must actually implement the non-COM IDeviceLinkInfo too, otherwise the cast
 		/// throws InvalidCastException.
 		/// </summary>
-		public SteeredDownloadManager(torneTec.HostCoreServer.DeviceListProvider.ComAccess.IDeviceLinkInfo deviceLink)
+		public SteeredDownloadManager(DeviceListProvider.ComAccess.IDeviceLinkInfo deviceLink)
 		{
 			// The backend's events are forwarded through private handlers that rewrap the
 			// arguments as COM event args.
 			downloadBackend = new Common.SteeredDownloadManager((IDeviceLinkInfo)deviceLink);
-			downloadBackend.DownloadProgressed += new EventHandler<torneTec.HostCoreServer.DownloadManagement.DownloadProgressEventArgs>(this.DownloadProgressedEventListener);
-			downloadBackend.ApplicationStateChanged += new EventHandler<torneTec.HostCoreServer.DownloadManagement.ApplicationEventArgs>(this.ApplicationStateChangedEventListener);
+			downloadBackend.DownloadProgressed += new EventHandler<Common.DownloadProgressEventArgs>(this.DownloadProgressedEventListener);
+			downloadBackend.ApplicationStateChanged += new EventHandler<Common.ApplicationEventArgs>(this.ApplicationStateChangedEventListener);
 		}
 
-		public SteeredDownloadManager(torneTec.HostCoreServer.DeviceListProvider.ComAccess.IDeviceLinkInfo deviceLink, bool recoverable)
+		public SteeredDownloadManager(DeviceListProvider.ComAccess.IDeviceLinkInfo deviceLink, bool recoverable)
 		{
 			downloadBackend = new Common.SteeredDownloadManager((IDeviceLinkInfo)deviceLink, recoverable);
-			downloadBackend.DownloadProgressed += new EventHandler<torneTec.HostCoreServer.DownloadManagement.DownloadProgressEventArgs>(this.DownloadProgressedEventListener);
-			downloadBackend.ApplicationStateChanged += new EventHandler<torneTec.HostCoreServer.DownloadManagement.ApplicationEventArgs>(this.ApplicationStateChangedEventListener);
+			downloadBackend.DownloadProgressed += new EventHandler<Common.DownloadProgressEventArgs>(this.DownloadProgressedEventListener);
+			downloadBackend.ApplicationStateChanged += new EventHandler<Common.ApplicationEventArgs>(this.ApplicationStateChangedEventListener);
 		}
 
 		/// <summary>
@@ -312,37 +314,36 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 			{
 			add 
 			{ 
-				DownloadProgressedEventListener temp1 = this.downloadProgressedEventListener;
-				DownloadProgressedEventListener temp2;
+				DownloadProgressedEventListener current = this.downloadProgressedEventListener;
+				DownloadProgressedEventListener expected;
 				do 
 				{
-					temp2 = temp1;
-					DownloadProgressedEventListener temp3 = (DownloadProgressedEventListener) System.Delegate.Combine(temp2, value);
-					temp1 = System.Threading.Interlocked.CompareExchange(ref this.downloadProgressedEventListener, temp3, temp2);
-				} while ((object) temp1 != (object) temp2);
+					expected = current;
+					DownloadProgressedEventListener updated = (DownloadProgressedEventListener) Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange(ref this.downloadProgressedEventListener, updated, expected);
+				} while ((object) current != (object) expected);
 			}
 			remove 
 			{ 
-				DownloadProgressedEventListener temp1 = this.downloadProgressedEventListener;
-				DownloadProgressedEventListener temp2;
+				DownloadProgressedEventListener current = this.downloadProgressedEventListener;
+				DownloadProgressedEventListener expected;
 				do 
 				{
-					temp2 = temp1;
-					DownloadProgressedEventListener temp3 = (DownloadProgressedEventListener) System.Delegate.Remove(temp2, value);
-					temp1 = System.Threading.Interlocked.CompareExchange(ref this.downloadProgressedEventListener, temp3, temp2);
-				} while ((object) temp1 != (object) temp2);
+					expected = current;
+					DownloadProgressedEventListener updated = (DownloadProgressedEventListener) Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange(ref this.downloadProgressedEventListener, updated, expected);
+				} while ((object) current != (object) expected);
 			}
 		} 
 
-		private void DownloadProgressedEventListener(object sender, torneTec.HostCoreServer.DownloadManagement.DownloadProgressEventArgs args)
+		private void DownloadProgressedEventListener(object sender, Common.DownloadProgressEventArgs args)
 		{
 			// If no COM subscriber is attached, the backend event is dropped without building
 			// argument objects. The field is read once, so a concurrent remove cannot leave it null.
 			DownloadProgressedEventListener listener = this.downloadProgressedEventListener;
 			if (null != listener ) 
 			{ 
-				torneTec.HostCoreServer.DownloadManagement.ComAccess.IDownloadProgressEventArgs idownloadProgressEventArgs =	new torneTec.HostCoreServer.DownloadManagement.ComAccess.DownloadProgressEventArgs(args.Status, args.Progress);
-				listener(idownloadProgressEventArgs);
+				listener(new DownloadProgressEventArgs(args.Status, args.Progress));
 			}
 		}
 
@@ -351,27 +352,27 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 			{
 			add 
 			{ 
-				ApplicationStateChangedEventListener temp1 = this.applicationStateChangedEventListener;
-				ApplicationStateChangedEventListener temp2;
+				ApplicationStateChangedEventListener current = this.applicationStateChangedEventListener;
+				ApplicationStateChangedEventListener expected;
 				do 
 				{
-					temp2 = temp1;
-					ApplicationStateChangedEventListener temp3 =
-							(ApplicationStateChangedEventListener) System.Delegate.Combine(temp2, value);
-					temp1 = System.Threading.Interlocked.CompareExchange(ref this.applicationStateChangedEventListener, temp3, temp2);
-				} while ((object) temp1 != (object) temp2);
+					expected = current;
+					ApplicationStateChangedEventListener updated =
+							(ApplicationStateChangedEventListener) Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange(ref this.applicationStateChangedEventListener, updated, expected);
+				} while ((object) current != (object) expected);
 			}
 			remove 
 			{ 
-				ApplicationStateChangedEventListener temp1 = this.applicationStateChangedEventListener;
-				ApplicationStateChangedEventListener temp2;
+				ApplicationStateChangedEventListener current = this.applicationStateChangedEventListener;
+				ApplicationStateChangedEventListener expected;
 				do 
 				{
-					temp2 = temp1;
-					ApplicationStateChangedEventListener temp3 =
-							(ApplicationStateChangedEventListener) System.Delegate.Remove(temp2, value);
-					temp1 = System.Threading.Interlocked.CompareExchange(ref this.applicationStateChangedEventListener, temp3, temp2);
-				} while ((object) temp1 != (object) temp2);
+					expected = current;
+					ApplicationStateChangedEventListener updated =
+							(ApplicationStateChangedEventListener) Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange(ref this.applicationStateChangedEventListener, updated, expected);
+				} while ((object) current != (object) expected);
 			}
 		} 
 
@@ -379,14 +380,12 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 		/// Only Application and Action are passed on. Any other data in the backend args is not
 		/// visible to COM clients.
 		/// </summary>
-		private void ApplicationStateChangedEventListener(object sender, torneTec.HostCoreServer.DownloadManagement.ApplicationEventArgs args)
+		private void ApplicationStateChangedEventListener(object sender, Common.ApplicationEventArgs args)
 		{
 			ApplicationStateChangedEventListener listener = this.applicationStateChangedEventListener;
 			if (null != listener ) 
 			{ 
-				torneTec.HostCoreServer.DownloadManagement.ComAccess.IApplicationStateChangedEventArgs idownloadProgressEventArgs =
-						new torneTec.HostCoreServer.DownloadManagement.ComAccess.ApplicationStateEventArgs(args.Application, args.Action);
-				listener(idownloadProgressEventArgs);
+				listener(new ApplicationStateEventArgs(args.Application, args.Action));
 			}
 		}
 		#endregion
