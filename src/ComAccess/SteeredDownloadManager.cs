@@ -2,6 +2,7 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 {
 	using System;
 	using System.Collections;
+	using System.Runtime.InteropServices;
 	using System.Threading;
 
 	using torneTec.Common.Foundation.BasicDataStructureInterfaces;
@@ -19,9 +20,9 @@ namespace torneTec.HostCoreServer.DownloadManagement.ComAccess
 	/// ClassInterfaceType.None, public members outside those interfaces are not reachable through
 	/// COM.
 	/// </summary>
-	[System.Runtime.InteropServices.ComDefaultInterface(typeof(IDownloadManager))]
-	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.ComSourceInterfaces(typeof(COM.IDownloadManagerEventSources))]	
+	[ComDefaultInterface(typeof(IDownloadManager))]
+	[ClassInterface(ClassInterfaceType.None)]
+	[ComSourceInterfaces(typeof(COM.IDownloadManagerEventSources))]	
 	public class SteeredDownloadManager : COM.IDownloadManager, IDisposable
 	{
 		#region comadapter specifics
